@@ -4,7 +4,6 @@ using BepInEx.Logging;
 using HarmonyLib;
 using Librarby;
 using UnityEngine;
-using Object = UnityEngine.Object;
 
 namespace DeflateOnKill
 {
