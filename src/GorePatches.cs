@@ -18,8 +18,7 @@ namespace DeflateOnKill
         private static IEnumerable<MethodBase> TargetMethods()
         {
             return AccessTools.GetDeclaredMethods(typeof(BloodsplatterManager))
-                .Where(m => m.Name == "GetGore" && typeof(GameObject).IsAssignableFrom(m.ReturnType))
-                .Cast<MethodBase>();
+                .Where(m => m.Name == "GetGore" && typeof(GameObject).IsAssignableFrom(m.ReturnType));
         }
 
         private static void Postfix(object[] __args, GameObject __result)
