@@ -8,13 +8,13 @@ namespace DeflateOnKill
         /// Null is never dying. Otherwise the enemy is dying if flagged dead or if its own, zombie,
         /// machine or statue health is at or below zero.
         /// </summary>
-        public static bool Is(EnemyIdentifier e)
+        public static bool Is(EnemyIdentifier eid)
         {
-            if (e == null) return false;
-            if (e.dead || e.health <= 0f) return true;
-            return (e.zombie && e.zombie.health <= 0f)
-                || (e.machine && e.machine.health <= 0f)
-                || (e.statue && e.statue.health <= 0f);
+            if (eid == null) return false;
+            if (eid.dead || eid.health <= 0f) return true;
+            return (eid.zombie && eid.zombie.health <= 0f)
+                || (eid.machine && eid.machine.health <= 0f)
+                || (eid.statue && eid.statue.health <= 0f);
         }
     }
 }

@@ -25,15 +25,15 @@ namespace DeflateOnKill
         {
             if (!Plugin.Enabled.Value || !Plugin.DeflateAllGore.Value || __result == null) return;
 
-            EnemyIdentifier e = null;
+            EnemyIdentifier eid = null;
             // The enemy is found by type among the arguments because overloads differ in where
             // they pass it. The first match wins, and no match means no deflate.
             foreach (var arg in __args)
             {
-                if (arg is EnemyIdentifier candidate) { e = candidate; break; }
+                if (arg is EnemyIdentifier candidate) { eid = candidate; break; }
             }
-            if (e == null || e.puppet) return;
-            if (!Dying.Is(e)) return;
+            if (eid == null || eid.puppet) return;
+            if (!Dying.Is(eid)) return;
 
             Plugin.DeflateTarget(__result.transform, "gore spawn");
         }
