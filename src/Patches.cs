@@ -120,7 +120,7 @@ namespace DeflateOnKill
                 // DestroyLimb is itself patched, so a successful call is deflated by
                 // DestroyLimbPatch. A limb that cannot be destroyed is deflated in place.
                 if (!eid.DestroyLimb(limb, LimbDestroyType.Normal))
-                    Plugin.DeflateTarget(limb, "attached limb"); // not destroyable -> deflate in place
+                    Plugin.DeflateTarget(limb, "attached limb");
             }
         }
     }
