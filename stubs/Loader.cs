@@ -51,7 +51,6 @@ namespace BepInEx.Configuration
     public class ConfigFile
     {
         private readonly Dictionary<(string, string), string> saved = new Dictionary<(string, string), string>();
-        private readonly Dictionary<(string, string), object> entries = new Dictionary<(string, string), object>();
 
         // Reads `key = value` lines under `[section]` headers when the file exists; writes nothing.
         public ConfigFile(string path)
@@ -69,11 +68,9 @@ namespace BepInEx.Configuration
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
-            if (entries.TryGetValue((section, key), out var bound)) return (ConfigEntry<T>)bound;
             var entry = new ConfigEntry<T> { Value = defaultValue };
             if (saved.TryGetValue((section, key), out var text))
                 entry.Value = (T)Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture);
-            entries[(section, key)] = entry;
             return entry;
         }
     }
